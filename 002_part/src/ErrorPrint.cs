@@ -35,7 +35,7 @@ public class ErrorPrint
 		//
 		// Check with gap sensor
 		// 
-		pc.DetectionMode = DetectionMode.GAPSENSOR;
+		pc.DetectionMode = DetectionMode.LabelWithGaps;
 		// DetectionMode stays set on pc, so each TestFeed uses the mode assigned just above it.
 		st = pc.TestFeed();
 		Console.WriteLine("B Status: " + st);
@@ -43,14 +43,14 @@ public class ErrorPrint
 		//
 		// Check with hole detection
 		//
-		pc.DetectionMode =DetectionMode.HOLECASE;
+		pc.DetectionMode =DetectionMode.TicketWithGaps;
 		st = pc.TestFeed();
 		Console.WriteLine("C Status: " + st);
 
 		//
 		// Check with black line
 		//
-		pc.DetectionMode = DetectionMode.BLACKLINE;
+		pc.DetectionMode = DetectionMode.TicketWithMarks;
 		st = pc.TestFeed();
 		Console.WriteLine("D Status: " + st);
 

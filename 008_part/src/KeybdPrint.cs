@@ -90,11 +90,10 @@ public class KeybdPrint
             }
             while (ch != 10 && ch != 13);
 
-            if (str.Length > 0)
+            if (str.Length > 1)
             {
                 // The last character read is always the CR or LF that ended the inner loop, so it
-                // is dropped here. With CRLF input, the LF that follows makes a line of length
-                // one, which becomes empty here and prints a label with an empty barcode.
+                // is dropped here.
                 str = str.Substring(0, str.Length - 1);
                 if (str.Length > 20)
                 {
