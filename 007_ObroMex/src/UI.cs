@@ -78,7 +78,7 @@ namespace ObroMex
                     if (this.timer != null) {
                         // The backend's timer id is stored on the TimerEvent itself, where the
                         // next replacement reads it to unregister.
-                        this.timer.timerId = Backend.idlUIRegisterCallbackTimer(this.timer.msInterval, this.timer.BackendTimerEvent);
+                        this.timer.timerId = Backend.idlUIRegisterCallbackTimer(this.timer.msInterval, this.timer.backendTimerCallback);
                     }
                 }
             }
@@ -244,7 +244,7 @@ namespace ObroMex
                     {
                         this.click = value;
                         // A null value throws here, because BackendEvent is read from it.
-                        Backend.idlUIRegisterCallbackClick(this.ObjectId, this.click.BackendEvent);
+                        Backend.idlUIRegisterCallbackClick(this.ObjectId, this.click.backendCallback);
                     }
                 }
 
@@ -266,11 +266,17 @@ namespace ObroMex
             {
                 private CanvasEventHandler eventHandler;
 
+                /// <summary>
+                /// The delegate handed to the backend, kept here so that it lives as long as the Event.
+                /// </summary>
+                internal Backend.Callback backendCallback;
+
                 public delegate void CanvasEventHandler();
 
                 public Event(CanvasEventHandler eventHandler)
                 {
                     this.eventHandler = eventHandler;
+                    this.backendCallback = this.BackendEvent;
                 }
 
                 internal void BackendEvent(IntPtr data, IntPtr evas, IntPtr evasObject, IntPtr ev)
@@ -539,12 +545,15 @@ namespace ObroMex
 
                 internal int timerId;
 
+                internal Backend.TimerCallback backendTimerCallback;
+
                 public delegate void CanvasTimerEventHandler();
 
                 public TimerEvent(CanvasTimerEventHandler eventHandler, int msInterval)
                 {
                     this.eventHandler = eventHandler;
                     this.msInterval = msInterval;
+                    this.backendTimerCallback = this.BackendTimerEvent;
                 }
 
                 /// <summary>
@@ -571,6 +580,8 @@ namespace ObroMex
         {
             private KeyEventHandler eventHandler;
 
+            private Backend.ButtonCallback backendCallback;
+
             private bool disposed = false;
 
             public delegate void KeyEventHandler(int keycode);
@@ -581,7 +592,8 @@ namespace ObroMex
 
                 int result = Backend.idlInitUIKeypad();
                 // The callback is registered before the init result goes to HandleError.
-                Backend.idlUIRegisterCallbackButton(BackendEvent);
+                this.backendCallback = BackendEvent;
+                Backend.idlUIRegisterCallbackButton(this.backendCallback);
                 Backend.HandleError(result);
             }
 
