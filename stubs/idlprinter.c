@@ -139,23 +139,26 @@ int idlCfgSet(const char *parameter, const char *value)
     return IDL_OK;
 }
 
-/* Writes name=value lines for the parameter named prefix and those beneath it; all with NULL. */
-static int export_parameters(const char *filename, const char *prefix)
+/* Whether the parameter is the one named prefix or beneath it; every parameter is, for NULL. */
+static int is_beneath(const char *name, const char *prefix)
 {
     size_t n = prefix ? strlen(prefix) : 0;
+    return !prefix || strcmp(name, prefix) == 0 || (strncmp(name, prefix, n) == 0 && name[n] == ',');
+}
+
+/* Writes a name=value line for each parameter beneath prefix. */
+static int export_parameters(const char *filename, const char *prefix)
+{
     int matches = 0;
     for (int i = 0; i < PARAMETER_COUNT; i++)
-        if (!prefix || strcmp(parameters[i].name, prefix) == 0
-            || (strncmp(parameters[i].name, prefix, n) == 0 && parameters[i].name[n] == ','))
-            matches++;
+        matches += is_beneath(parameters[i].name, prefix);
     if (matches == 0)
         return fail("unknown parameter '%s'", prefix);
     FILE *file = filename ? fopen(filename, "w") : NULL;
     if (file == NULL)
         return fail("cannot write '%s': %s", filename ? filename : "", strerror(errno));
     for (int i = 0; i < PARAMETER_COUNT; i++)
-        if (!prefix || strcmp(parameters[i].name, prefix) == 0
-            || (strncmp(parameters[i].name, prefix, n) == 0 && parameters[i].name[n] == ','))
+        if (is_beneath(parameters[i].name, prefix))
             fprintf(file, "%s=%s\n", parameters[i].name, parameters[i].value);
     if (fclose(file) != 0)
         return fail("cannot write '%s': %s", filename, strerror(errno));

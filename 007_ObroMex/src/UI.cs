@@ -243,7 +243,7 @@ namespace ObroMex
                     set
                     {
                         this.click = value;
-                        // A null value throws here, because BackendEvent is read from it.
+                        // A null value throws here, because backendCallback is read from it.
                         Backend.idlUIRegisterCallbackClick(this.ObjectId, this.click.backendCallback);
                     }
                 }

@@ -91,6 +91,30 @@ namespace ObroMex.Tests
         }
 
         [Fact]
+        public void AlignmentDirectionAndMagnificationPlaceTheObjectAboutItsPoint()
+        {
+            DefaultMedia();
+            string file = Path.Combine(Path.GetTempPath(), "placement-test.png");
+            Drawing drawing = new Drawing();
+            Drawing.Rectangle box = new Drawing.Rectangle(400, 600, 100, 50, 2);
+            box.Alignment = Drawing.Alignment.HorizontalCenterVerticalCenter;
+            box.Direction = 90;
+            box.WidthMagnification = 2;
+            drawing += box;
+            drawing.Render();
+            drawing.Export(file);
+            box.Direction = 45;
+            Assert.Throws<GeneralException>(() => drawing.Render());
+            drawing.Dispose();
+
+            // 200 x 50 once magnified, turned upright and centred on x 400, y 600
+            bool[,] dots = Labels.Dots(file);
+            Assert.Equal(2 * 200, Labels.DarkIn(dots, 375, 500, 377, 700));
+            Assert.Equal(2 * 50, Labels.DarkIn(dots, 375, 500, 425, 502));
+            Assert.Equal(0, Labels.DarkIn(dots, 300, 450, 374, 750));
+        }
+
+        [Fact]
         public void UnknownBarcodeTypeOrDataItCannotHoldThrows()
         {
             DefaultMedia();
