@@ -47,8 +47,6 @@ static int fail(const char *format, ...)
 
 int idlGetErrorString(int errorcode, char *errorstring, int maxlength)
 {
-    if (errorstring == NULL || maxlength < 1)
-        return fail("no room for the error string");
     if (errorcode == IDL_FAIL)
         snprintf(errorstring, maxlength, "%s", last_error);
     else
@@ -113,8 +111,6 @@ int idlCfgGet(const char *parameter, char *value, int maxlength)
     struct parameter *p = find_parameter(parameter);
     if (p == NULL)
         return fail("unknown parameter '%s'", parameter ? parameter : "");
-    if (value == NULL || maxlength < 1)
-        return fail("no room for the value of '%s'", parameter);
     snprintf(value, maxlength, "%s", p->value);
     return IDL_OK;
 }

@@ -1,7 +1,5 @@
 namespace ObroMex.Tests
 {
-    using System.Diagnostics;
-    using System.IO;
     using Xunit;
 
     public class PrintControlTests
