@@ -4,7 +4,9 @@
 //
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Threading;
 
 /// <summary>
 /// Example1 sends pack list to the printer when the trigger is pulled.
@@ -38,7 +40,7 @@ public class KeybdPrint
         ObroMex.Drawing drawing = new ObroMex.Drawing();
 
         // Either source may fail to open and is then left out. If both fail, the list is empty and
-        // the do-loop never ends, because ch stays -1.
+        // the program ends at once.
         LinkedList<StreamReader> readers = new LinkedList<StreamReader>();
         try
         {
@@ -61,6 +63,24 @@ public class KeybdPrint
         }
 
 
+        // Each reader is read on a thread of its own into one queue, so a serial port that sends
+        // nothing does not hold up the keyboard. The queue is closed once every reader has ended.
+        BlockingCollection<int> input = new BlockingCollection<int>();
+        int open = readers.Count;
+        if (open == 0)
+            input.CompleteAdding();
+        foreach (StreamReader sr in readers)
+        {
+            new Thread(() =>
+            {
+                int c;
+                while ((c = sr.Read()) != -1)
+                    input.Add(c);
+                if (Interlocked.Decrement(ref open) == 0)
+                    input.CompleteAdding();
+            }) { IsBackground = true }.Start();
+        }
+
         Console.WriteLine("Starting main loop, waiting for input");
         Console.WriteLine("Exit by entering q and press enter");
         string str = String.Empty;
@@ -72,23 +92,17 @@ public class KeybdPrint
             str = String.Empty;
             do
             {
-                // The readers are polled in list order, so the serial port is polled before stdin
-                // when both opened. The first reader that returns a character ends the pass, so a
-                // busy serial port is read before the keyboard gets a turn.
-                foreach (StreamReader sr in readers)
-                {
-                    ch = sr.Read();
-                    // Read returns -1 at end of stream. If every reader is at end, ch stays -1 and
-                    // the do-loop spins without waiting, because the Sleep below is only reached
-                    // after a CR or LF.
-                    if (ch != -1)
-                    {
-                        str += Convert.ToChar(ch);
-                        break;
-                    }
-                }
+                // Waits for the next character from either reader; ch is -1 once every reader is
+                // at end of stream.
+                if (input.TryTake(out ch, Timeout.Infinite))
+                    str += Convert.ToChar(ch);
+                else
+                    ch = -1;
             }
-            while (ch != 10 && ch != 13);
+            while (ch != 10 && ch != 13 && ch != -1);
+
+            if (ch == -1)
+                break;
 
             if (str.Length > 1)
             {
@@ -118,7 +132,8 @@ public class KeybdPrint
 
         }
 
-        // This is reached only through the "q" exit. The readers are not closed here.
+        // This is reached through the "q" exit or the end of every reader. The readers are not
+        // closed here.
         control.Dispose();
         return 0;
     }

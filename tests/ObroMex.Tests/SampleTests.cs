@@ -73,12 +73,9 @@ namespace ObroMex.Tests
             if (Directory.Exists(folder)) {
                 Directory.Delete(folder, true);
             }
-            // The sample reads /dev/ttyS0 before standard input; where that port exists without a
-            // scanner behind it, the read waits forever, so the child sees /dev/null there.
-            ProcessStartInfo start = new ProcessStartInfo("unshare");
-            foreach (string argument in new[] { "-m", "sh", "-c", "mount --bind /dev/null /dev/ttyS0 2>/dev/null; exec dotnet \"$0\"", typeof(KeybdPrint).Assembly.Location }) {
-                start.ArgumentList.Add(argument);
-            }
+            // Where /dev/ttyS0 exists without a scanner behind it, the typed lines must still arrive.
+            ProcessStartInfo start = new ProcessStartInfo("dotnet");
+            start.ArgumentList.Add(typeof(KeybdPrint).Assembly.Location);
             start.Environment["IDLPRINTER_OUT"] = folder;
             start.RedirectStandardInput = true;
             start.RedirectStandardOutput = true;
@@ -87,10 +84,15 @@ namespace ObroMex.Tests
             child.StandardInput.Write("12345\n\r\nq\n");
             child.StandardInput.Close();
             Task<string> errorsRead = child.StandardError.ReadToEndAsync();
-            string output = await child.StandardOutput.ReadToEndAsync();
+            Task<string> outputRead = child.StandardOutput.ReadToEndAsync();
+            bool exited = child.WaitForExit(60000);
+            if (!exited) {
+                child.Kill(true);
+            }
+            string output = await outputRead;
             string errors = await errorsRead;
 
-            Assert.True(child.WaitForExit(60000));
+            Assert.True(exited, output);
             Assert.True(child.ExitCode == 0, errors);
             Assert.Contains("Got: 12345", output);
             Assert.DoesNotContain("Message:", output);
