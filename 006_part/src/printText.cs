@@ -36,6 +36,7 @@ public class PrintText
 		// Release resources
 		prctrl.Dispose();
 		text.Dispose();
+		text1.Dispose();
 		drw.Dispose();
 		
 		return 0;
