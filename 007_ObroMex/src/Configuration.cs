@@ -16,8 +16,12 @@ namespace ObroMex
 		public Configuration()
 		{                  
 			// Each instance pairs this idlCfgInit with one idlCfgCleanup in Dispose or the
-			// finalizer. A failing init throws, so the constructor does not return an object.
-			Backend.HandleError(Backend.idlCfgInit());
+			// finalizer. A failing init throws, so the constructor does not return an object; that
+			// object is not finalized either, since there is nothing to clean up.
+			int result = Backend.idlCfgInit();
+			if (result != 0)
+				GC.SuppressFinalize(this);
+			Backend.HandleError(result);
 		}
 
 		/// <summary>

@@ -37,8 +37,8 @@ namespace ObroMex
 		{
 			// The buffer takes its size and margin from configuration so that it matches the
 			// configured label. int.Parse throws FormatException if a value is not a plain
-			// integer.
-			Configuration cfg = new Configuration();
+			// integer, and the using disposes the configuration then too.
+			using Configuration cfg = new Configuration();
 			string param = cfg.GetParameter("Printing,Media,Print Area,Media Width");
 			width = int.Parse(param);
 			
@@ -70,7 +70,7 @@ namespace ObroMex
 			// configured media width and length.
 			this.Width = width;
 			this.Height = height;
-			Configuration cfg = new Configuration();
+			using Configuration cfg = new Configuration();
 			string param = cfg.GetParameter("Printing,Media,Print Area,Media Margin (X)");
 			leftMargin = int.Parse(param);
 			cfg.Dispose();

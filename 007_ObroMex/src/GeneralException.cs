@@ -19,9 +19,9 @@ namespace ObroMex
         }
 
 		/// <summary>
-		/// The inner exception is accepted but not passed to the base class.
+		/// Keeps the inner exception as the cause.
 		/// </summary>
-		public GeneralException(string message, Exception inner) : base(message)
+		public GeneralException(string message, Exception inner) : base(message, inner)
 		{
 		}
 	}

@@ -25,7 +25,8 @@ namespace ObroMex
             // The backend is initialised here, before any setting is pushed to it below.
             Backend.idlInitPrintControl();
 
-            Configuration configuration = new Configuration();
+            // Also disposed when a setting below fails to parse.
+            using Configuration configuration = new Configuration();
 
             string mediaType = configuration.GetParameter("Printing,Media,Media Type");
             // Any other media type falls back to VariableLengthStrip, including a missing value.
@@ -89,10 +90,10 @@ namespace ObroMex
 
             set
             {
-                // The field is assigned before the backend call, and configuration is written only
-                // after HandleError returns.
+                // The field is assigned and configuration written only after HandleError returns,
+                // so a rejected value is kept nowhere.
+                Backend.HandleError(Backend.idlSetDetectionMode((int)value));
                 this.detectionMode = value;
-                Backend.HandleError(Backend.idlSetDetectionMode((int)this.detectionMode));
 
                 Configuration configuration = new Configuration();
                 switch (this.detectionMode)
@@ -131,8 +132,8 @@ namespace ObroMex
 
             set
             {
+                Backend.HandleError(Backend.idlSetPrintMethod((int)value));
                 this.printMethod = value;
-                Backend.HandleError(Backend.idlSetPrintMethod((int)this.printMethod));
 
                 Configuration configuration = new Configuration();
                 switch (this.printMethod)
@@ -161,8 +162,8 @@ namespace ObroMex
 
             set
             {
+                Backend.HandleError(Backend.idlSetPrintSpeed(value));
                 this.printSpeed = value;
-                Backend.HandleError(Backend.idlSetPrintSpeed(this.printSpeed));
 
                 Configuration configuration = new Configuration();
                 // Saved as decimal text so that the constructor's int.Parse can read it back.
@@ -180,8 +181,8 @@ namespace ObroMex
 
             set
             {
+                Backend.HandleError(Backend.idlSetStartAdjust(value));
                 this.startAdjust = value;
-                Backend.HandleError(Backend.idlSetStartAdjust(this.startAdjust));
 
                 Configuration configuration = new Configuration();
                 configuration.SetParameter("Printing,Media,Start Adjust", this.startAdjust.ToString());
@@ -198,8 +199,8 @@ namespace ObroMex
 
             set
             {
+                Backend.HandleError(Backend.idlSetStopAdjust(value));
                 this.stopAdjust = value;
-                Backend.HandleError(Backend.idlSetStopAdjust(this.stopAdjust));
 
                 Configuration configuration = new Configuration();
                 configuration.SetParameter("Printing,Media,Stop Adjust", this.stopAdjust.ToString());

@@ -304,34 +304,32 @@ namespace ObroMex
 
                 public Image()
                 {
+                    // The create call receives the location, size, layer and path in full. It comes
+                    // first, so that the setters below update this object and not object 0.
+                    ObjectId = Backend.idlUICreateImageObject (0, 0, unspecifiedCoordinate, unspecifiedCoordinate, 0, string.Empty);
                     Location = new Point(0, 0);
                     // When no size is given, -1 is passed for both dimensions.
                     Size = new Size(unspecifiedCoordinate, unspecifiedCoordinate);
                     Layer = 0;
                     this.filePath = string.Empty;
-
-                    // The create call receives the location, size, layer and path in full.
-                    ObjectId = Backend.idlUICreateImageObject (Location.X, Location.Y, Size.X, Size.Y, Layer, this.filePath);
                 }
 
                 public Image (int x, int y, string filePath)
                 {
+                    ObjectId = Backend.idlUICreateImageObject (x, y, unspecifiedCoordinate, unspecifiedCoordinate, 0, filePath);
                     Location = new Point(x, y);
                     Size = new Size(unspecifiedCoordinate, unspecifiedCoordinate);
                     Layer = 0;
                     this.filePath = filePath;
-
-                    ObjectId = Backend.idlUICreateImageObject (Location.X, Location.Y, Size.X, Size.Y, Layer, this.filePath);
                 }
 
                 public Image (int x, int y, string filePath, int xSize, int ySize)
                 {
+                    ObjectId = Backend.idlUICreateImageObject (x, y, xSize, ySize, 0, filePath);
                     Location = new Point(x, y);
                     Size = new Size(xSize, ySize);
                     Layer = 0;
                     this.filePath = filePath;
-
-                    ObjectId = Backend.idlUICreateImageObject (Location.X, Location.Y, Size.X, Size.Y, Layer, this.filePath);
                 }
 
                 public string FilePath
@@ -402,28 +400,29 @@ namespace ObroMex
 
                 public Text(int x, int y, string data)
                 {
-                    Location = new Point (x, y);
                     this.data = data;
-                    Size = new Size(unspecifiedCoordinate, unspecifiedCoordinate);
-                    Layer = 0;
                     // 0xffffffff sets all four channels to 255, which gives white with full alpha.
                     this.color.RGBA = 0xffffffff;
 
-                    ObjectId = Backend.idlUICreateTextObject (Location.X, Location.Y, Size.X, Size.Y, Layer, this.data, this.fontName, this.height, this.color.RGBA);
+                    // Created before the setters below, which update the object named by ObjectId.
+                    ObjectId = Backend.idlUICreateTextObject (x, y, unspecifiedCoordinate, unspecifiedCoordinate, 0, this.data, this.fontName, this.height, this.color.RGBA);
+                    Location = new Point (x, y);
+                    Size = new Size(unspecifiedCoordinate, unspecifiedCoordinate);
+                    Layer = 0;
                 }
 
                 public Text(int x, int y, string data, string fontName, int height, Color color)
                 {
-                    Location = new Point (x, y);
                     this.data = data;
                     this.fontName = fontName;
                     this.height = height;
                     // Only the packed value is copied from the given color.
                     this.color.RGBA = color.RGBA;
+
+                    ObjectId = Backend.idlUICreateTextObject (x, y, unspecifiedCoordinate, unspecifiedCoordinate, 0, this.data, this.fontName, this.height, this.color.RGBA);
+                    Location = new Point (x, y);
                     Size = new Size(unspecifiedCoordinate, unspecifiedCoordinate);
                     Layer = 0;
-
-                    ObjectId = Backend.idlUICreateTextObject (Location.X, Location.Y, Size.X, Size.Y, Layer, this.data, this.fontName, this.height, this.color.RGBA);
                 }
 
                 public string FontName

@@ -33,6 +33,8 @@ namespace ObroMex.Tests
             using (UI ui = new UI())
             using (UI.Canvas.Text text = new UI.Canvas.Text(10, 20, "Start"))
             using (UI.Canvas.Image image = new UI.Canvas.Image(0, 40, "/tmp/logo.png", 32, 32)) {
+                // Creating them sent nothing to an object that does not exist.
+                Assert.DoesNotContain("object 0", Assert.Throws<GeneralException>(() => Backend.HandleError(1)).Message);
                 int textClicks = 0, imageClicks = 0;
                 text.Click = new UI.Canvas.Event(() => textClicks++);
                 image.Click = new UI.Canvas.Event(() => imageClicks++);
