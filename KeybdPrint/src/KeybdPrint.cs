@@ -9,7 +9,7 @@ using System.IO;
 using System.Threading;
 
 /// <summary>
-/// Example1 sends pack list to the printer when the trigger is pulled.
+/// KeybdPrint sends a pack list to the printer when the trigger is pulled.
 ///
 /// Method:
 /// 1. Configure printer

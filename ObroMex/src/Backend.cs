@@ -5,7 +5,7 @@ using System.Text;
 namespace ObroMex
 {
 	/// <summary>
-	/// This class isn't meant to be used directly. Use the Printer class instead.
+	/// This class isn't meant to be used directly. Use Configuration, Drawing, PrintControl and UI instead.
 	///
 	/// This is a stateless class with nothing but flat methods. There are comments
 	/// with the needed information about each method. Not all documentation of the

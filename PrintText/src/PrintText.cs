@@ -18,7 +18,7 @@ public class PrintText
 		text1.FontName = "Univers";
 		text1.Data = "---=== Second object ===---";
 		text1.Point.X = 100;
-		// Same X as the first line, with Y 50 units lower (60 versus 10), so the two texts stack
+		// Same X as the first line, with Y 50 units higher (60 versus 10), so the two texts stack
 		// as separate lines.
 		text1.Point.Y = 60;
 		
